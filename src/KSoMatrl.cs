@@ -134,14 +134,15 @@ namespace KSoMatrlBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] values;
-            // Any non-DBNull value must already be an object[]. Otherwise the cast throws
-            // InvalidCastException, which reaches the caller wrapped as a COMException.
-            if (!(Data is DBNull)) values = (object[])Data;
-            else values = new object[] { "" };
+            object[] values = null;
 
             try
             {
+                // Any non-DBNull value must already be an object[]. Otherwise the cast throws
+                // InvalidCastException, which reaches the caller wrapped as a COMException.
+                if (!(Data is DBNull)) values = (object[])Data;
+                else values = new object[] { "" };
+
                 return com.AS_DataRequest(ProviderName, values);
             }
             catch (System.ServiceModel.FaultException error)
@@ -323,14 +324,15 @@ namespace KSoMatrlBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] values;
-            // A DBNull input is sent as { "" } because the contract needs an array.
-            if (pDataIN is DBNull)
-                values = new object[] { "" };
-            else
-                values = (object[])pDataIN;
 
             try
             {
+                // A DBNull input is sent as { "" } because the contract needs an array.
+                if (pDataIN is DBNull)
+                    values = new object[] { "" };
+                else
+                    values = (object[])pDataIN;
+
                 object[] resOut;
                 int result = com.Generic(values, out resOut);
                 pDataOUT = resOut;
