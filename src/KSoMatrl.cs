@@ -62,18 +62,17 @@ namespace KSoMatrlBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // Only a lost connection or a timeout triggers one reconnect and a single retry,
+                // Only a lost connection triggers one reconnect and a single retry,
                 // while a server fault is surfaced as is. If the retry fails too, its exception
                 // leaves this catch block and is not turned into a COMException.
                 InicializaServer();
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result ?? DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException error)
             {
-                InicializaServer();
-                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result ?? DBNull.Value;
+                // A timeout is not retried, since the server may already have applied the delta.
+                throw new COMException(error.GetType().FullName + Message);
             }
             catch (Exception error)
             {
@@ -278,7 +277,10 @@ namespace KSoMatrlBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Each call replaces the channel without closing the previous one.
+            // The previous channel is closed before it is replaced, or aborted when it is faulted
+            // or its connection is lost.
+            try { Dispose(); }
+            catch (System.ServiceModel.CommunicationException) { ((System.ServiceModel.IClientChannel)com).Abort(); }
             com = new ServiceWrapper<ServiceReference.IKSoMatrlWCF>(valueA, valueB).Channel;
         }
 
@@ -558,17 +560,10 @@ namespace KSoMatrlBD
 
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException error)
             {
-                InicializaServer();
-                object[] values = (object[])pDataIN;
-                object[] resOut;
-
-                int res = com.EjecutarSQL(values, out resOut, out pStError);
-
-                pDataOUT = resOut;
-                
-                return res;
+                // A timeout is not retried, since the server may already have run the statement.
+                throw new COMException(error.GetType().FullName + "  " + Message);
             }
             catch (Exception error)
             {

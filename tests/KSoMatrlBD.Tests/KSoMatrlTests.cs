@@ -1,5 +1,8 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using KSoMatrlBD;
 using Xunit;
 
@@ -170,6 +173,29 @@ namespace KSoMatrlBD.Tests
             var error = Assert.Throws<COMException>(() => ejecuta.AS_Execute("Cargos", "", ref parametros, ref ownerData));
             Assert.False(error.Message.StartsWith("System."), error.Message);
             Assert.Equal("Usuario o clave vacíos", Assert.Throws<COMException>(() => rechazado.AS_GetRecords("Cargos", -1, out cuantas, 0, "", ref parametros, ref ownerData)).Message);
+        }
+
+        [Fact]
+        public void Un_tiempo_agotado_no_repite_la_operacion()
+        {
+            using var servidor = new Servidor();
+            using var aplica = servidor.Conectar();
+            using var ejecuta = servidor.Conectar();
+            // The paused server reads no request, so each call times out after it was sent.
+            foreach (var cliente in new[] { aplica, ejecuta })
+                ((IContextChannel)typeof(KSoMatrl).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            servidor.Senal("STOP");
+            object ownerData = null;
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => aplica.AS_ApplyUpdates("Empleados", new object[] { 1 }, 0, out _, ref ownerData)).Message);
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => ejecuta.EjecutarSQL(new object[] { "insert" }, out _, out _)).Message);
+            servidor.Senal("CONT");
+
+            // Once resumed, the server applies the delta it had received, and only once.
+            Thread.Sleep(1000);
+            using var lee = servidor.Conectar();
+            object parametros = DBNull.Value;
+            lee.AS_GetRecords("Empleados", -1, out int cuantas, 0, "", ref parametros, ref ownerData);
+            Assert.Equal(1, cuantas);
         }
     }
 }

@@ -47,6 +47,12 @@ namespace KSoMatrlBD.Tests
             proceso.WaitForExit();
         }
 
+        // "STOP" pauses the server, "CONT" resumes it.
+        public void Senal(string senal)
+        {
+            Process.Start("kill", "-" + senal + " " + proceso.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             Detener();
