@@ -9,7 +9,7 @@ namespace KSoMatrlBD
     [Guid("8C5EC0BE-EE78-4AB1-9CFE-A7E0A1549490")]
     public interface IKSoMatrl
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -45,8 +45,8 @@ namespace KSoMatrlBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -272,16 +272,16 @@ namespace KSoMatrlBD
         /// This must be called before any other member. The two values are kept so that a reconnect
         /// can rebuild the channel the same way.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
 
             // The previous channel is closed before it is replaced, or aborted when it is faulted
             // or its connection is lost.
             try { Dispose(); }
             catch (System.ServiceModel.CommunicationException) { ((System.ServiceModel.IClientChannel)com).Abort(); }
-            com = new ServiceWrapper<ServiceReference.IKSoMatrlWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKSoMatrlWCF>(servidor, servicio).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -369,7 +369,7 @@ namespace KSoMatrlBD
             // This rebuilds the channel from the values kept by the last Set_Appserver and replays
             // the last ProgramLogin input. Set_Appserver and ProgramLogin must have run at least
             // once before any reconnect can work.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // A login result of 1 is treated as failure. The server's error text becomes the
             // COMException, so the retried call never runs.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
