@@ -375,7 +375,7 @@ namespace KSoMatrlBD
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
-            };
+            }
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -480,11 +480,10 @@ namespace KSoMatrlBD
 
         public int GenerarRMT(object pDataIN)
         {
-             try
+            try
             {
                 object[] values = (object[])pDataIN;
-                int result = com.GenerarRMT(values);
-                return result;
+                return com.GenerarRMT(values);
             }
             catch (System.ServiceModel.FaultException error)
             {
